@@ -1,0 +1,7 @@
+namespace GDrive.Framework
+{
+    public enum SortOrder
+    {
+        Title
+    }
+}
