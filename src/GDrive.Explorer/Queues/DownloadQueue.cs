@@ -1,0 +1,59 @@
+using System.Collections.Concurrent;
+using System.ComponentModel;
+using System.Linq;
+using System.Threading;
+using GDrive.Explorer.ViewModels;
+using GDrive.Framework;
+
+namespace GDrive.Explorer.Queues
+{
+    internal static class DownloadQueue
+    {
+        private static ConcurrentQueue<DownloadQueueItem> downloadQueue = new ConcurrentQueue<DownloadQueueItem>();
+        internal static int FilesQueued;
+
+        internal static void QueForDownload(FileViewModel file, string path, int maxiumumParallel = 1)
+        {
+            DownloadQueueItem queueItem = new DownloadQueueItem(file.DownloadUrl, path, file.Size) { QueueItem = file };
+            if (!downloadQueue.Contains(queueItem))
+            {
+                downloadQueue.Enqueue(queueItem);
+
+                DownloadQueue.StartNextDownload(maxiumumParallel);
+            }
+        }
+
+        private static void StartNextDownload(int maxiumumParallel)
+        {
+            if (DownloadQueue.FilesQueued < maxiumumParallel)
+            {
+                DownloadQueueItem queueItem;
+
+                Interlocked.Increment(ref FilesQueued);
+
+                if (downloadQueue.TryDequeue(out queueItem))
+                {
+                    BackgroundWorker worker = new BackgroundWorker() { WorkerSupportsCancellation = true };
+                    queueItem.Worker = worker;
+
+                    worker.DoWork += (o, e) =>
+                    {
+                        e.Result = StorageServer.Current.DownloadFile(queueItem);
+                    };
+
+                    worker.RunWorkerCompleted += (o, e) =>
+                    {
+                        Interlocked.Decrement(ref FilesQueued);
+                        DownloadQueue.StartNextDownload(maxiumumParallel);
+                    };
+
+                    worker.RunWorkerAsync();
+                }
+                else
+                {
+                    Interlocked.Decrement(ref FilesQueued);
+                }
+            }
+        }
+    }
+}
