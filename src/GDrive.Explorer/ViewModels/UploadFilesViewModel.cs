@@ -118,17 +118,25 @@ namespace GDrive.Explorer.ViewModels
 
         private void RememberToArchive(IEnumerable<UploadFileViewModel> fileinfos)
         {
-
+            fileinfos.ToList().ForEach(f => File.WriteAllText(this.ArchivePath(f), f.Location));
         }
         
         private void ForgetToArchive(UploadFileViewModel item)
         {
-                     
+            File.Delete(this.ArchivePath(item));
         }
 
         private void ForgetAllFiles()
         {
+            Directory.GetFiles(this.uploadsPath, "*" + ARCHIVE).ToList().ForEach(File.Delete);
+        }
 
+        /// <summary>
+        /// The archive file of a pending upload, named after its local path, as InitilizeFileCollection reads it back
+        /// </summary>
+        private string ArchivePath(UploadFileViewModel item)
+        {
+            return Path.Combine(this.uploadsPath, item.FilePath.Replace("\\", BACKSLASH).Replace(":", COLON) + ARCHIVE);
         }
 
         private void InitilizeFileCollection()
