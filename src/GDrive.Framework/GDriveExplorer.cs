@@ -166,7 +166,7 @@ namespace GDrive.Framework
         }
 
         /// <summary>
-        /// The content of a local file, counting the bytes into BytesSent as they go out
+        /// The content of a local file, counting the bytes into BytesSent as they go out, until its worker is cancelled
         /// </summary>
         private class UploadContent : HttpContent
         {
@@ -186,6 +186,8 @@ namespace GDrive.Framework
                     int read;
                     while ((read = await file.ReadAsync(buffer, 0, buffer.Length)) > 0)
                     {
+                        if (this.item.Worker != null && this.item.Worker.CancellationPending)
+                            throw new OperationCanceledException();
                         await stream.WriteAsync(buffer, 0, read);
                         this.item.BytesSent += read;
                     }

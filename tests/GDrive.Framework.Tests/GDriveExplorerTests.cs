@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -133,6 +134,11 @@ namespace GDrive.Framework.Tests
 
             Assert.Equal(content, File.ReadAllBytes(download.FilePath));
             Assert.Equal(content.Length, download.BytesReceived);
+
+            UploadQueueItem cancelled = new UploadQueueItem("root", download.FilePath, content.Length) { Worker = new BackgroundWorker() { WorkerSupportsCancellation = true } };
+            cancelled.Worker.CancelAsync();
+            Assert.ThrowsAny<Exception>(() => this.explorer.UploadFile(cancelled));
+            Assert.Equal(new[] { "data.bin" }, this.Titles(this.explorer.GetFiles("root", null, null, null, SortOrder.Title)));
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System.Collections.Concurrent;
 using System.ComponentModel;
 using System.Linq;
 using System.Threading;
+using System.Windows;
 using GDrive.Explorer.ViewModels;
 using GDrive.Framework;
 
@@ -43,6 +44,8 @@ namespace GDrive.Explorer.Queues
 
                     worker.RunWorkerCompleted += (o, e) =>
                     {
+                        if (e.Error != null || !(bool)e.Result)
+                            MessageBox.Show("Download failed: " + queueItem.FilePath);
                         Interlocked.Decrement(ref FilesQueued);
                         DownloadQueue.StartNextDownload(maxiumumParallel);
                     };

@@ -10,11 +10,12 @@ namespace GDrive.Explorer.Queues
     internal static class UploadQueue
     {
         private static ConcurrentQueue<UploadQueueItem> uploadQueue = new ConcurrentQueue<UploadQueueItem>();
+        private static ConcurrentDictionary<string, UploadQueueItem> uploading = new ConcurrentDictionary<string, UploadQueueItem>();
         internal static int FilesQueued;
 
         internal static void QueForUpload(UploadFileViewModel item, int maxiumumParallel = 1)
         {
-            UploadQueueItem queueItem = new UploadQueueItem(item.Location, item.FilePath, item.Size) { QueueItem = item };
+            UploadQueueItem queueItem = new UploadQueueItem(item.Location, item.FilePath, item.Size) { QueueItem = item, Worker = new BackgroundWorker() { WorkerSupportsCancellation = true } };
             if (!UploadQueue.Contains(queueItem))
             {
                 item.IsUploading = true;
@@ -35,25 +36,35 @@ namespace GDrive.Explorer.Queues
 
                 if (uploadQueue.TryDequeue(out queueItem))
                 {
-                    BackgroundWorker worker = new BackgroundWorker() { WorkerSupportsCancellation = true };
-                    queueItem.Worker = worker;
+                    BackgroundWorker worker = queueItem.Worker;
+                    // cancelled while waiting: RunWorkerAsync clears CancellationPending
+                    bool cancelled = worker.CancellationPending;
+                    uploading[queueItem.FilePath] = queueItem;
 
                     worker.DoWork += (o, e) =>
                     {
-                        e.Result = StorageServer.Current.UploadFile(queueItem);
+                        e.Cancel = cancelled;
+                        if (!cancelled)
+                            e.Result = StorageServer.Current.UploadFile(queueItem);
                     };
 
                     worker.RunWorkerCompleted += (o, e) =>
                     {
-                        if (e.Error == null && e.Result != null && bool.Parse(e.Result.ToString()))
+                        UploadFileViewModel file = queueItem.QueueItem as UploadFileViewModel;
+                        UploadQueueItem done;
+                        uploading.TryRemove(queueItem.FilePath, out done);
+                        if (e.Error == null && !e.Cancelled && e.Result != null && bool.Parse(e.Result.ToString()))
                         {
-                            UploadFileViewModel file = queueItem.QueueItem as UploadFileViewModel;
                             file.BytesSent = queueItem.BytesSent;
                             file.PercentageUploaded = 100;
-
-                            System.Threading.Interlocked.Decrement(ref FilesQueued);
-                            UploadQueue.StartNextUpload(maxiumumParallel);
                         }
+                        else
+                        {
+                            file.IsUploading = false;
+                        }
+
+                        System.Threading.Interlocked.Decrement(ref FilesQueued);
+                        UploadQueue.StartNextUpload(maxiumumParallel);
                     };
 
                     worker.RunWorkerAsync();
@@ -67,17 +78,17 @@ namespace GDrive.Explorer.Queues
         
         internal static bool Contains(UploadQueueItem file)
         {
-           return uploadQueue.Contains(file);
+           return uploadQueue.Contains(file) || uploading.ContainsKey(file.FilePath);
         }
 
         internal static UploadQueueItem Get(string path)
         {
-            return uploadQueue.FirstOrDefault(f => f.FilePath.Equals(path));
+            return uploadQueue.Concat(uploading.Values).FirstOrDefault(f => f.FilePath.Equals(path));
         }
 
         internal static void CancelUpload(string path)
         {
-            UploadQueueItem file = uploadQueue.FirstOrDefault(f => f.FilePath.Equals(path));
+            UploadQueueItem file = uploadQueue.Concat(uploading.Values).FirstOrDefault(f => f.FilePath.Equals(path));
 
             if (file != null)
             {

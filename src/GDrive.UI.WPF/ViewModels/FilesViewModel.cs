@@ -21,6 +21,7 @@ namespace GDrive.Explorer.ViewModels
         private static string CurrentFolderId;
         private ObservableCollection<FileViewModel> files;
         private string nextpageToken;
+        private volatile int loadCount;
         ICommand backCommand;
         ICommand forwardCommand;
         ICommand refreshCommand;
@@ -298,16 +299,25 @@ namespace GDrive.Explorer.ViewModels
             IsBusy = true;
             IsTrashView = folderId == "trash";
             if (!IsTrashView) CurrentFolderId = folderId;
+            int load = ++loadCount;
+            string query = IsSearching && !string.IsNullOrEmpty(SearchText) ? SearchText : null;
             Task.Factory.StartNew(() =>
             {
                 List<FileViewModel> files = new List<FileViewModel>();
-                string query = IsSearching && !string.IsNullOrEmpty(SearchText) ? SearchText : null;
                 GDriveFilesResponse response = null;
                 try
                 {
-                    response = IsTrashView
-                        ? StorageServer.Current.GetTrashedFiles(query, (string)null, (int?)null)
-                        : StorageServer.Current.GetFiles(folderId, query, (string)null, (int?)null, SortOrder.Title);
+                    do
+                    {
+                        string pageToken = response == null ? null : response.NextPageToken;
+                        GDriveFilesResponse page = folderId == "trash"
+                            ? StorageServer.Current.GetTrashedFiles(query, pageToken, (int?)null)
+                            : StorageServer.Current.GetFiles(folderId, query, pageToken, (int?)null, SortOrder.Title);
+                        if (response != null)
+                            page.Files.InsertRange(0, response.Files);
+                        response = page;
+                    }
+                    while (response.NextPageToken != null);
                 }
                 catch (Exception ex)
                 {
@@ -315,7 +325,8 @@ namespace GDrive.Explorer.ViewModels
                     MessageBox.Show("Authentication failed. Application will shutdown");
                     Explorer.Application.App.InvokeShutDown();
                 }
-                if (response != null)
+                // a later load (another folder, the trash or a new search) has started: its list wins
+                if (response != null && load == loadCount)
                 {
                     nextpageToken = response.NextPageToken;
                     response.Files.ToList().ForEach((f) =>
