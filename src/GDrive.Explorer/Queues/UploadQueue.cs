@@ -88,7 +88,7 @@ namespace GDrive.Explorer.Queues
 
         internal static void CancelUpload(string path)
         {
-            UploadQueueItem file = uploadQueue.Concat(uploading.Values).FirstOrDefault(f => f.FilePath.Equals(path));
+            UploadQueueItem file = UploadQueue.Get(path);
 
             if (file != null)
             {
