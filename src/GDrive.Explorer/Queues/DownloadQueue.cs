@@ -13,20 +13,20 @@ namespace GDrive.Explorer.Queues
         private static ConcurrentQueue<DownloadQueueItem> downloadQueue = new ConcurrentQueue<DownloadQueueItem>();
         internal static int FilesQueued;
 
-        internal static void QueForDownload(FileViewModel file, string path, int maxiumumParallel = 1)
+        internal static void QueueForDownload(FileViewModel file, string path, int maximumParallel = 1)
         {
             DownloadQueueItem queueItem = new DownloadQueueItem(file.DownloadUrl, path, file.Size) { QueueItem = file };
             if (!downloadQueue.Contains(queueItem))
             {
                 downloadQueue.Enqueue(queueItem);
 
-                DownloadQueue.StartNextDownload(maxiumumParallel);
+                DownloadQueue.StartNextDownload(maximumParallel);
             }
         }
 
-        private static void StartNextDownload(int maxiumumParallel)
+        private static void StartNextDownload(int maximumParallel)
         {
-            if (DownloadQueue.FilesQueued < maxiumumParallel)
+            if (DownloadQueue.FilesQueued < maximumParallel)
             {
                 DownloadQueueItem queueItem;
 
@@ -47,7 +47,7 @@ namespace GDrive.Explorer.Queues
                         if (e.Error != null || !(bool)e.Result)
                             MessageBox.Show("Download failed: " + queueItem.FilePath);
                         Interlocked.Decrement(ref FilesQueued);
-                        DownloadQueue.StartNextDownload(maxiumumParallel);
+                        DownloadQueue.StartNextDownload(maximumParallel);
                     };
 
                     worker.RunWorkerAsync();

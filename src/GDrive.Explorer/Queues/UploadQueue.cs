@@ -13,7 +13,7 @@ namespace GDrive.Explorer.Queues
         private static ConcurrentDictionary<string, UploadQueueItem> uploading = new ConcurrentDictionary<string, UploadQueueItem>();
         internal static int FilesQueued;
 
-        internal static void QueForUpload(UploadFileViewModel item, int maxiumumParallel = 1)
+        internal static void QueueForUpload(UploadFileViewModel item, int maximumParallel = 1)
         {
             UploadQueueItem queueItem = new UploadQueueItem(item.Location, item.FilePath, item.Size) { QueueItem = item, Worker = new BackgroundWorker() { WorkerSupportsCancellation = true } };
             if (!UploadQueue.Contains(queueItem))
@@ -21,14 +21,14 @@ namespace GDrive.Explorer.Queues
                 item.IsUploading = true;
                 uploadQueue.Enqueue(queueItem);
 
-                UploadQueue.StartNextUpload(maxiumumParallel);
+                UploadQueue.StartNextUpload(maximumParallel);
             }
                                
         }
 
-        private static void StartNextUpload(int maxiumumParallel)
+        private static void StartNextUpload(int maximumParallel)
         {
-            if (UploadQueue.FilesQueued < maxiumumParallel)
+            if (UploadQueue.FilesQueued < maximumParallel)
             {
                 UploadQueueItem queueItem;
 
@@ -64,7 +64,7 @@ namespace GDrive.Explorer.Queues
                         }
 
                         System.Threading.Interlocked.Decrement(ref FilesQueued);
-                        UploadQueue.StartNextUpload(maxiumumParallel);
+                        UploadQueue.StartNextUpload(maximumParallel);
                     };
 
                     worker.RunWorkerAsync();

@@ -24,7 +24,7 @@ namespace GDrive.Explorer.ViewModels
 
         public UploadFilesViewModel(FilesViewModel mainviewModel)
         {
-            this.InitilizeFileCollection();
+            this.InitializeFileCollection();
             this.mainviewModel = mainviewModel;
         }
 
@@ -57,16 +57,16 @@ namespace GDrive.Explorer.ViewModels
 
         public void AddFile(UploadFileViewModel file)
         {
-            file.PropertyChanged += new PropertyChangedEventHandler(this.ProperChangedHandler);
+            file.PropertyChanged += new PropertyChangedEventHandler(this.PropertyChangedHandler);
             this.totalFileSize += file.Size;
             this.AddFiles(new UploadFileViewModel[]{ file });
 
-            UploadQueue.QueForUpload(file);
+            UploadQueue.QueueForUpload(file);
         }
 
         public void RemoveFile(UploadFileViewModel file)
         {
-            file.PropertyChanged -= new PropertyChangedEventHandler(this.ProperChangedHandler);
+            file.PropertyChanged -= new PropertyChangedEventHandler(this.PropertyChangedHandler);
             if (this.files.Remove(file))
             {
                 this.ForgetToArchive(file);
@@ -88,7 +88,7 @@ namespace GDrive.Explorer.ViewModels
             }
         }
 
-        private void ProperChangedHandler(object o, PropertyChangedEventArgs e)
+        private void PropertyChangedHandler(object o, PropertyChangedEventArgs e)
         {
             if (e.PropertyName.Equals("IsUploading") || e.PropertyName.Equals("PercentageUploaded"))
             {
@@ -132,14 +132,14 @@ namespace GDrive.Explorer.ViewModels
         }
 
         /// <summary>
-        /// The archive file of a pending upload, named after its local path, as InitilizeFileCollection reads it back
+        /// The archive file of a pending upload, named after its local path, as InitializeFileCollection reads it back
         /// </summary>
         private string ArchivePath(UploadFileViewModel item)
         {
             return Path.Combine(this.uploadsPath, item.FilePath.Replace("\\", BACKSLASH).Replace(":", COLON) + ARCHIVE);
         }
 
-        private void InitilizeFileCollection()
+        private void InitializeFileCollection()
         {
             if (!Directory.Exists(this.uploadsPath))
             {

@@ -187,7 +187,7 @@ namespace GDrive.Explorer.ViewModels
                         };
                         if (dialog.ShowDialog().Value)
                         {
-                            DownloadQueue.QueForDownload(file, dialog.FileName, 3);
+                            DownloadQueue.QueueForDownload(file, dialog.FileName, 3);
                         }
                     }
                 }
