@@ -17,7 +17,7 @@ namespace GDrive.Explorer.Converters
             if (value != null)
             {
                 output = value.ToString();
-                if (output.ToString().Equals("-1"))
+                if (output.Equals("-1"))
                     output = null;
 
                 double len;

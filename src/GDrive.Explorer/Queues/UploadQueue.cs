@@ -32,7 +32,7 @@ namespace GDrive.Explorer.Queues
             {
                 UploadQueueItem queueItem;
 
-                System.Threading.Interlocked.Increment(ref FilesQueued);
+                Interlocked.Increment(ref FilesQueued);
 
                 if (uploadQueue.TryDequeue(out queueItem))
                 {
@@ -63,7 +63,7 @@ namespace GDrive.Explorer.Queues
                             file.IsUploading = false;
                         }
 
-                        System.Threading.Interlocked.Decrement(ref FilesQueued);
+                        Interlocked.Decrement(ref FilesQueued);
                         UploadQueue.StartNextUpload(maximumParallel);
                     };
 
@@ -71,7 +71,7 @@ namespace GDrive.Explorer.Queues
                 }
                 else
                 {
-                    System.Threading.Interlocked.Decrement(ref FilesQueued);
+                    Interlocked.Decrement(ref FilesQueued);
                 }
             }
         }

@@ -50,7 +50,7 @@ namespace GDrive.Explorer.ViewModels
 
         public string QuotaAvailable
         {
-            get { return (((this.about != null) ? (int)((float)this.about.BytesUsed / (float)this.about.BytesTotal * 100) : 0) + " % Used"); }
+            get { return (((this.about != null) ? (int)((float)this.about.BytesUsed / this.about.BytesTotal * 100) : 0) + " % Used"); }
             set
             {
                 this.OnPropertyChanged("QuotaAvailable");

@@ -100,7 +100,7 @@ namespace GDrive.Explorer.ViewModels
                     {
                         long bytesSent = files.Sum(f => f.BytesSent) + completedFileSize;
 
-                        this.mainviewModel.UploadPercentage = (int)((float)bytesSent / (float)totalFileSize * 100);
+                        this.mainviewModel.UploadPercentage = (int)((float)bytesSent / totalFileSize * 100);
                     }
 
                     if (item.PercentageUploaded >= 100)

@@ -311,8 +311,8 @@ namespace GDrive.Explorer.ViewModels
                     {
                         string pageToken = response == null ? null : response.NextPageToken;
                         GDriveFilesResponse page = folderId == "trash"
-                            ? StorageServer.Current.GetTrashedFiles(query, pageToken, (int?)null)
-                            : StorageServer.Current.GetFiles(folderId, query, pageToken, (int?)null, SortOrder.Title);
+                            ? StorageServer.Current.GetTrashedFiles(query, pageToken, null)
+                            : StorageServer.Current.GetFiles(folderId, query, pageToken, null, SortOrder.Title);
                         if (response != null)
                             page.Files.InsertRange(0, response.Files);
                         response = page;
