@@ -12,8 +12,7 @@ namespace GDrive.Explorer.Converters
         /// <param name="intLengthOfString">Max Length of String</param>
         public static string ShrinkString(string strResult, int intLengthOfString)
         {
-            string Result = string.Empty;
-            Result = strResult.Trim();
+            string Result = strResult.Trim();
             try
             {
                 if (Result.Length > 0)
@@ -28,17 +27,15 @@ namespace GDrive.Explorer.Converters
                     Result = Result.Substring(0, 0);
                 }
             }
-            catch (System.Exception Ex)
+            catch (System.Exception)
             {
-                string Msg = Ex.Message;
             }
             return Result;
         }
 
         public static string ShrinkStringMiddle(string strResult, int intLengthOfString)
         {
-            string Result = string.Empty;
-            Result = strResult.Trim();
+            string Result = strResult.Trim();
             try
             {
                 if (Result.Length > 0)
@@ -54,9 +51,8 @@ namespace GDrive.Explorer.Converters
                     Result = Result.Substring(0, 0);
                 }
             }
-            catch (System.Exception Ex)
+            catch (System.Exception)
             {
-                string Msg = Ex.Message;
             }
             return Result;
         }
